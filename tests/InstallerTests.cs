@@ -11,7 +11,6 @@ public class InstallerTests
 {
 	// Mono's SpecialFolder.Programs is empty: the program menu folder is this one in the working folder; the setup makes it.
 	static readonly string menu=Directory.CreateDirectory(@"\Chat80 Advanced Edition").FullName;
-	static readonly string[] shortcuts={ "Start Chat80.url", "Chat80 Administration.url", "Installation notes.url", "Chat80 Web Site.url" };
 
 	static Chat80Installer Installer(params string[] commandLine)
 	{
@@ -29,19 +28,18 @@ public class InstallerTests
 	public void InstallWritesShortcutsAndGrantsRights()
 	{
 		string web=Path.Combine(Path.GetTempPath(),Guid.NewGuid().ToString());
-		string data=Directory.CreateDirectory(Path.Combine(web,"data")).FullName;
-		string log=Directory.CreateDirectory(Path.Combine(web,"log")).FullName;
-		File.WriteAllText(Path.Combine(data,"ch80db.mdb"),"");
-		string stubs=Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"../../../../stubs"));
-		Environment.SetEnvironmentVariable("PATH",stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+		string[] granted={ web + "/data", web + "/data/ch80db.mdb", web + "/log" };
+		Directory.CreateDirectory(granted[0]);
+		Directory.CreateDirectory(granted[2]);
+		File.WriteAllText(granted[1],"");
+		Environment.SetEnvironmentVariable("PATH",Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"../../../../stubs")) + ":" + Environment.GetEnvironmentVariable("PATH"));
 
 		Installer("vdir=chat80","dir=" + web).Install(new Hashtable());
 
-		Assert.EndsWith("URL=http://localhost/chat80/client.aspx",File.ReadAllText(Path.Combine(menu,"Start Chat80.url")));
-		Assert.EndsWith("URL=http://localhost/chat80/ca/default.aspx",File.ReadAllText(Path.Combine(menu,"Chat80 Administration.url")));
-		Assert.EndsWith("URL=http://localhost/chat80/InstallationNotes.htm",File.ReadAllText(Path.Combine(menu,"Installation notes.url")));
-		Assert.EndsWith("URL=http://www.vendor.example",File.ReadAllText(Path.Combine(menu,"Chat80 Web Site.url")));
-		string[] granted={ data, Path.Combine(data,"ch80db.mdb"), log };
+		Assert.EndsWith("URL=http://localhost/chat80/client.aspx",File.ReadAllText(menu + "/Start Chat80.url"));
+		Assert.EndsWith("URL=http://localhost/chat80/ca/default.aspx",File.ReadAllText(menu + "/Chat80 Administration.url"));
+		Assert.EndsWith("URL=http://localhost/chat80/InstallationNotes.htm",File.ReadAllText(menu + "/Installation notes.url"));
+		Assert.EndsWith("URL=http://www.vendor.example",File.ReadAllText(menu + "/Chat80 Web Site.url"));
 		// cacls runs in its own process: wait for its effect, for a bounded time.
 		for (int i=0; i<100 && !Array.TrueForAll(granted,WritableByAll); i++) Thread.Sleep(100);
 		Assert.All(granted,path => Assert.True(WritableByAll(path),path));
@@ -57,7 +55,8 @@ public class InstallerTests
 	[Fact]
 	public void UninstallDeletesShortcuts()
 	{
-		foreach (string name in shortcuts) File.WriteAllText(Path.Combine(menu,name),"[InternetShortcut ]");
+		foreach (string name in new[] { "Start Chat80.url", "Chat80 Administration.url", "Installation notes.url", "Chat80 Web Site.url" })
+			File.WriteAllText(Path.Combine(menu,name),"");
 
 		Installer("/u").Uninstall(new Hashtable());
 
