@@ -64,8 +64,7 @@ namespace Chat80CustomInstaller
 			try
 			{
 
-				string prg="cacls.exe";
-				System.Diagnostics.Process.Start(prg,"\"" + direktoriji + "\"" + " /E /G " + korisnik + ":" + dozvola);
+				System.Diagnostics.Process.Start("cacls.exe","\"" + direktoriji + "\"" + " /E /G " + korisnik + ":" + dozvola);
 			}
 			catch(Exception x)
 			{

@@ -63,9 +63,7 @@ namespace Ralvalix.Data
     
     		connection.Open();
 
-    		IDataReader dataReader=command.ExecuteReader(CommandBehavior.CloseConnection);
-    
-    		return dataReader;
+    		return command.ExecuteReader(CommandBehavior.CloseConnection);
    		}
    
   		public IDataReader ExecuteDataReader(string comText, CommandType comType, params IDataParameter[] parameters)
@@ -83,9 +81,7 @@ namespace Ralvalix.Data
 
     		connection.Open();
 
-    		IDataReader dataReader=command.ExecuteReader(CommandBehavior.CloseConnection);
-    
-    		return dataReader;
+    		return command.ExecuteReader(CommandBehavior.CloseConnection);
   		}
    
    		public int ExecuteScalar(string comText, CommandType comType, params IDataParameter[] parameters)
@@ -106,8 +102,7 @@ namespace Ralvalix.Data
             {
                 connection.Open();
 
-                int val = Convert.ToInt32(iDataA.SelectCommand.ExecuteScalar());
-                return val;
+                return Convert.ToInt32(iDataA.SelectCommand.ExecuteScalar());
             }
             catch (System.Exception e)
             {
@@ -131,8 +126,7 @@ namespace Ralvalix.Data
             {
                 connection.Open();
 
-                object val = iDataA.SelectCommand.ExecuteScalar();
-                return val;
+                return iDataA.SelectCommand.ExecuteScalar();
             }
             catch (System.Exception e)
             {
