@@ -8,7 +8,7 @@ using System.Text;
 namespace Chat80CustomInstaller
 {
 	[System.ComponentModel.RunInstallerAttribute(true)]
-	public class Chat80Installer : System.Configuration.Install.Installer
+	public class Chat80Installer : Installer
 	{
 		private string startMenuFolder=string.Empty;
 
@@ -28,7 +28,7 @@ namespace Chat80CustomInstaller
 			if (this.Context.Parameters["vdir"]==null||
 				this.Context.Parameters["vdir"]==string.Empty)
 			{
-				throw new System.Configuration.Install.InstallException("Virtual directory path not specified");
+				throw new InstallException("Virtual directory path not specified");
 			}
 			
 			vdir=this.Context.Parameters["vdir"];
@@ -64,7 +64,7 @@ namespace Chat80CustomInstaller
 			try
 			{
 
-				System.Diagnostics.Process.Start("cacls.exe","\"" + direktoriji + "\"" + " /E /G " + korisnik + ":" + dozvola);
+				Process.Start("cacls.exe","\"" + direktoriji + "\"" + " /E /G " + korisnik + ":" + dozvola);
 			}
 			catch(Exception x)
 			{

@@ -104,7 +104,7 @@ namespace Ralvalix.Data
 
                 return Convert.ToInt32(iDataA.SelectCommand.ExecuteScalar());
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 throw new Exception(e.Message);
             }
@@ -128,7 +128,7 @@ namespace Ralvalix.Data
 
                 return iDataA.SelectCommand.ExecuteScalar();
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 throw new Exception(e.Message);
             }
